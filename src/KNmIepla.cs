@@ -343,17 +343,17 @@ namespace KNmIeplaBD
             }
             catch (System.ServiceModel.CommunicationException e)
             {
-                // Communication failures and timeouts do not throw here; they return 0 with the
-                // error text in p_txtError, so callers have to check the outputs.
+                // Communication failures and timeouts do not throw here; like a refused login they
+                // return 1 with the error text in p_txtError, so callers have to check the outputs.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             
             catch (Exception e)
@@ -590,14 +590,12 @@ namespace KNmIeplaBD
         #endregion IKNmIeplaWCF Members
 
         /// <summary>
-        /// Rebuilds the channel, then replays the stored login; a result of 1 is treated as a
-        /// failed login and raised with the server's error text.
+        /// Rebuilds the channel, then replays the stored login; a result of 1, a refused login or a
+        /// failed connection, is raised with its error text.
         /// </summary>
         private void InicializaServer()
         {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            // If ProgramLogin itself hits a communication failure it returns 0, which is not 1, so
-            // the retried call still runs on a channel that has not logged in.
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
                 throw new COMException(this.g_Txterror);
             }
@@ -608,7 +606,10 @@ namespace KNmIeplaBD
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             // The service contract requires sessions, so a new channel starts a new server
-            // session, and that session needs the login replayed.
+            // session, and that session needs the login replayed. The old channel is aborted, as
+            // it may already be faulted.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmIeplaBD.ServiceReference.IKNmIeplaWCF>(valueA, valueB).Channel;
         }
 

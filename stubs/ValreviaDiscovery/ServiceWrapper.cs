@@ -16,6 +16,8 @@ namespace ValreviaDiscovery
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmIeplaWCF"));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
+            // The factory goes with its channel, whether that is closed or aborted.
+            ((ICommunicationObject)Channel).Closed += delegate { factory.Abort(); };
         }
     }
 }
