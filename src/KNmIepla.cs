@@ -111,22 +111,22 @@ namespace KNmIeplaBD
             if (Params is DBNull)
                 Params = "";
 
-            object[] temp;
+            object[] paramsArray;
             // Any value that is not an array, a scalar for example, is sent as a one-element
             // array.
             if (Params is object[] && !(Params is DBNull))
-                temp = (object[])Params;
+                paramsArray = (object[])Params;
             else
             {
-                temp = new object[1];
-                temp[0] = Params;
+                paramsArray = new object[1];
+                paramsArray[0] = Params;
             }
             try
             {
                 object ToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
-                                            CommandText, ref temp, ref OwnerData);
-                // Params is cleared on success; parameter values the service returns in temp are
-                // not passed back to the caller.
+                                            CommandText, ref paramsArray, ref OwnerData);
+                // Params is cleared on success; parameter values the service returns in
+                // paramsArray are not passed back to the caller.
                 Params = "";
                 return ToReturn;
             }
@@ -138,7 +138,7 @@ namespace KNmIeplaBD
             {
                 this.InicializaServer();
                 object ToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
-                                            CommandText, ref temp, ref OwnerData);
+                                            CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
                 return ToReturn;
             }
@@ -146,7 +146,7 @@ namespace KNmIeplaBD
             {
                 this.InicializaServer();
                 object ToReturn = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options,
-                                            CommandText, ref temp, ref OwnerData);
+                                            CommandText, ref paramsArray, ref OwnerData);
                 Params = "";
                 return ToReturn;
             }
@@ -329,12 +329,11 @@ namespace KNmIeplaBD
             try
             {
                 g_data_in = p_data_in;
+                object[] dataOut;
                 // A non-array input throws InvalidCastException, which the last catch turns into a
                 // COMException with only its message.
-                object[] temp = (object[])p_data_in;
-                object[] temp2;
-                int ToReturn = com.ProgramLogin(temp, out temp2, out p_txtError);
-                p_data_out = temp2;
+                int ToReturn = com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
+                p_data_out = dataOut;
                 return ToReturn;
             }
             catch (System.ServiceModel.FaultException e)
@@ -363,22 +362,22 @@ namespace KNmIeplaBD
         }
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] temp;
+            object[] dataIn;
             // DBNull is sent as a one-element array holding an empty string; a non-array input
             // fails the cast outside the try block.
             if (pDataIN is DBNull)
             {
-                temp = new object[1];
-                temp[0] = "";
+                dataIn = new object[1];
+                dataIn[0] = "";
             }
             else
-                temp = (object[])pDataIN;
+                dataIn = (object[])pDataIN;
 
             try
             {
-                object[] temp2;
-                int ToReturn = com.Generic(temp, out temp2);
-                pDataOUT = temp2;
+                object[] dataOut;
+                int ToReturn = com.Generic(dataIn, out dataOut);
+                pDataOUT = dataOut;
                 return ToReturn;
             }
             catch (System.ServiceModel.FaultException e)
@@ -466,11 +465,10 @@ namespace KNmIeplaBD
         {
             try
             {
+                object[] dataOut;
                 // The cast is inside the try block, so a non-array input becomes a COMException.
-                object[] temp = (object[])pArrPrograma;
-                object[] temp2;
-                com.BuscarPathProgramaArreglo(temp, pStParams, pStTipUsua, pStCodUsua, out temp2);
-                pDataOUT = temp2;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -495,9 +493,7 @@ namespace KNmIeplaBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
-                int ToReturn = com.GenerarRMT(temp);
-                return ToReturn;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -522,8 +518,7 @@ namespace KNmIeplaBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
-                com.AsignaEmpresa(temp);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -552,10 +547,9 @@ namespace KNmIeplaBD
         {
             try
             {
-                object[] temp = (object[])pDataIN;
-                object[] temp2;
-                int ToReturn = com.EjecutarSQL(temp, out temp2, out pStError);
-                pDataOUT = temp2;
+                object[] dataOut;
+                int ToReturn = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return ToReturn;
             }
             catch (System.ServiceModel.FaultException e)
@@ -565,19 +559,17 @@ namespace KNmIeplaBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 this.InicializaServer();
-                object[] temp = (object[])pDataIN;
-                object[] temp2;
-                int ToReturn = com.EjecutarSQL(temp, out temp2, out pStError);
-                pDataOUT = temp2;
+                object[] dataOut;
+                int ToReturn = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return ToReturn;
             }
             catch (System.TimeoutException e)
             {
                 this.InicializaServer();
-                object[] temp = (object[])pDataIN;
-                object[] temp2;
-                int ToReturn = com.EjecutarSQL(temp, out temp2, out pStError);
-                pDataOUT = temp2;
+                object[] dataOut;
+                int ToReturn = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return ToReturn;
             }
             
