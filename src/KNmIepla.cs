@@ -18,7 +18,7 @@ namespace KNmIeplaBD
     [ComVisible(true)]
     public class KNmIepla : IKNmIepla, IAppServer, IDisposable
     {
-        #region Overrides
+        #region Fields
 
         /// <summary>
         /// Replaced wholesale by Set_Appserver, including during reconnects, so no caller should
@@ -40,7 +40,7 @@ namespace KNmIeplaBD
         private string g_valueA;
         private string g_valueB;
 
-        #endregion Overrides
+        #endregion Fields
 
 
         /// <summary>
