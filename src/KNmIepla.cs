@@ -114,7 +114,7 @@ namespace KNmIeplaBD
             object[] paramsArray;
             // Any value that is not an array, a scalar for example, is sent as a one-element
             // array.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 paramsArray = (object[])Params;
             else
             {
